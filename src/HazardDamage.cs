@@ -55,5 +55,11 @@ public class HazardDamage : MonoBehaviour
 
         lastDamageTime = Time.time;
         Debug.Log("Player damaged by hazard");
+
+        PlayerHealth playerHealth = other.GetComponent<PlayerHealth>();
+        if (playerHealth != null)
+        {
+            playerHealth.TakeDamage(damage);
+        }
     }
 }

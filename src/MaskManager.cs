@@ -96,7 +96,7 @@ public class MaskManager : MonoBehaviour
     // -------------------------------
     // UNLOCK LOGIC
     // -------------------------------
-    void UnlockMask(MaskType mask)
+    public void UnlockMask(MaskType mask)
     {
         // Repeat unlocks return here, so the cage sound and roar play only once.
         if (unlockedMasks.Contains(mask)) return;

@@ -38,6 +38,6 @@ public class MenuCameraTransition : MonoBehaviour
         }
 
         // Load the game scene once the zoom is complete
-        SceneManager.LoadScene("YourMazeSceneName"); 
+        SceneManager.LoadScene(1); 
     }
 }
