@@ -281,7 +281,7 @@ public static class Scenes
         canvas.AddComponent<BillboardCanvas>();
         var bar = Bar(name + "HealthBar", canvas.transform, 3f);
         enemy.AddComponent<EnemyHealth>().Set("healthSlider", bar).Set("healthCanvas", healthCanvas)
-            .Set("requireWarMask", boss);
+            .Set("requireWarMask", boss).Set("maxHealth", boss ? 3 : 5);
         enemy.AddComponent<EnemyAI>().Set("isBoss", boss).Set("obstacleMask", 1 << Wall);
         return enemy;
     }
