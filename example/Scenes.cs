@@ -239,19 +239,8 @@ public static class Scenes
         Enemy("Boss", new Vector3(4f, 0f, 26f), true);
 
         // Game over and victory screens
-        var gameOverPanel = Ui("GameOverPanel", null);
-        var gameOverText = Text("GameOverText", gameOverPanel.transform);
-        var gameOver = Obj("GameOverScreen", Vector3.zero).AddComponent<GameOverScreen>();
-        gameOver.Set("gameOverPanel", gameOverPanel).Set("gameOverText", gameOverText)
-            .Set("restartButton", Button("GameOverRestart", gameOverPanel.transform))
-            .Set("quitButton", Button("GameOverQuit", gameOverPanel.transform));
-
-        var victoryPanel = Ui("VictoryPanel", null);
-        var victoryText = Text("VictoryText", victoryPanel.transform);
-        var victory = Obj("VictoryScreen", Vector3.zero).AddComponent<VictoryScreen>();
-        victory.Set("victoryPanel", victoryPanel).Set("victoryText", victoryText)
-            .Set("restartButton", Button("VictoryRestart", victoryPanel.transform))
-            .Set("quitButton", Button("VictoryQuit", victoryPanel.transform));
+        EndScreen<GameOverScreen>("GameOver", "gameOver");
+        EndScreen<VictoryScreen>("Victory", "victory");
 
         // Sound
         var audio = Obj("AudioManager", Vector3.zero);
@@ -267,6 +256,16 @@ public static class Scenes
             .Set("enemyWalkingClip", new AudioClip("EnemyWalking", 1f));
 
         Obj("GameManager", Vector3.zero).AddComponent<GameManager>();
+    }
+
+    /// <summary>A screen script with its panel, text, and Restart and Quit buttons.</summary>
+    static void EndScreen<T>(string name, string field) where T : Component
+    {
+        var panel = Ui(name + "Panel", null);
+        Obj(name + "Screen", Vector3.zero).AddComponent<T>()
+            .Set(field + "Panel", panel).Set(field + "Text", Text(name + "Text", panel.transform))
+            .Set("restartButton", Button(name + "Restart", panel.transform))
+            .Set("quitButton", Button(name + "Quit", panel.transform));
     }
 
     static GameObject Enemy(string name, Vector3 position, bool boss)

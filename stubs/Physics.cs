@@ -66,11 +66,7 @@ namespace UnityEngine
             return true;
         }
 
-        internal override float SignedDistance(Vector3 p)
-        {
-            Core(out Vector3 a, out _, out float r);
-            return (p - a).magnitude - r;
-        }
+        internal override float SignedDistance(Vector3 p) => Physics.CoreDistance(this, p);
     }
 
     public class CapsuleCollider : Collider
@@ -81,12 +77,7 @@ namespace UnityEngine
 
         internal override bool Core(out Vector3 a, out Vector3 b, out float r) =>
             Physics.Capsule(this, center, radius, height, out a, out b, out r);
-
-        internal override float SignedDistance(Vector3 p)
-        {
-            Core(out Vector3 a, out Vector3 b, out float r);
-            return Physics.SegmentDistance(p, a, b) - r;
-        }
+        internal override float SignedDistance(Vector3 p) => Physics.CoreDistance(this, p);
     }
 
     /// <summary>A capsule that moves only where no solid collider is.</summary>
@@ -98,12 +89,7 @@ namespace UnityEngine
 
         internal override bool Core(out Vector3 a, out Vector3 b, out float r) =>
             Physics.Capsule(this, center, radius, height, out a, out b, out r);
-
-        internal override float SignedDistance(Vector3 p)
-        {
-            Core(out Vector3 a, out Vector3 b, out float r);
-            return Physics.SegmentDistance(p, a, b) - r;
-        }
+        internal override float SignedDistance(Vector3 p) => Physics.CoreDistance(this, p);
 
         /// <summary>Moves axis by axis, each as far as it goes before a solid collider.</summary>
         public void Move(Vector3 motion)
@@ -168,6 +154,12 @@ namespace UnityEngine
             a = mid - up * half;
             b = mid + up * half;
             return true;
+        }
+
+        internal static float CoreDistance(Collider c, Vector3 p)
+        {
+            c.Core(out Vector3 a, out Vector3 b, out float r);
+            return SegmentDistance(p, a, b) - r;
         }
 
         internal static float SegmentDistance(Vector3 p, Vector3 a, Vector3 b)
