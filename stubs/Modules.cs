@@ -14,7 +14,7 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void Invoke()
+        internal void Invoke()
         {
             foreach (var l in listeners.ToList())
             {
@@ -40,7 +40,7 @@ namespace UnityEngine.UI
     public class Slider : Behaviour
     {
         float current;
-        public float minValue { get; set; }
+        internal float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
         /// <summary>Kept within minValue..maxValue.</summary>
         public float value { get => current; set => current = Mathf.Clamp(value, minValue, maxValue); }
@@ -79,7 +79,7 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
+        internal int buildIndex { get; set; }
     }
 
     public static class SceneManager

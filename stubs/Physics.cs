@@ -124,22 +124,19 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public float distance { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public class Collision
     {
         public Collider collider { get; internal set; }
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = ~0;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        internal const int DefaultRaycastLayers = ~(1 << 2);
+        internal const int AllLayers = ~0;
+        static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         const float Contact = 0.01f, Skin = 1e-4f;
 
         // ---------------- shapes ----------------
@@ -257,7 +254,7 @@ namespace UnityEngine
                         if (t < nearest)
                         {
                             nearest = t;
-                            hitInfo = new RaycastHit { collider = c, distance = t, point = origin + dir * (t + radius) };
+                            hitInfo = new RaycastHit { collider = c, distance = t };
                         }
                         break;
                     }

@@ -96,7 +96,7 @@ namespace UnityEngine
     {
         public static int targetFrameRate { get; set; } = -1;
         /// <summary>Set by Quit; the host ends its frame loop on it.</summary>
-        public static bool quitRequested { get; internal set; }
+        internal static bool quitRequested { get; set; }
         public static void Quit() => quitRequested = true;
     }
 
@@ -161,8 +161,7 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public readonly int width, height;
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+        public RenderTexture(int width, int height, int depth) { }
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }

@@ -42,7 +42,7 @@ public class EnemyTests
         // In range, but behind the enemy.
         Play.Start();
         Host.LoadScene(1);
-        Game.Obj("Enemy").transform.rotation = Quaternion.identity;
+        Game.Obj("Enemy").transform.rotation = Quaternion.Euler(0f, 0f, 0f);
         Game.Run("40");
         Game.Run("T");
         Game.Run("10");

@@ -69,7 +69,6 @@ public class MenuTests
         WaitForMenu();
         Game.Run("click Play");
         Assert.Equal("Maze", SceneManager.GetActiveScene().name);
-        Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
         Assert.NotNull(Game.Obj("Player"));
 
         WaitForMenu();
