@@ -46,6 +46,19 @@ public class MenuTests
     }
 
     [Fact]
+    public void WithoutARawImageTheVideoPlaysOnTheCamera()
+    {
+        Game.Menu();
+        Game.Get<AutoCameraZoom>("Main Camera").videoDisplay = null;
+        Game.Run("");
+        var video = Game.Get<VideoPlayer>("IntroVideo");
+        Assert.Equal(VideoRenderMode.CameraBackPlane, video.renderMode);
+        Assert.Same(Game.Get<Camera>("Main Camera"), video.targetCamera);
+        Game.Run("5");
+        Assert.True(video.isPlaying);
+    }
+
+    [Fact]
     public void MenuMusicStartsWhenTheIntroEnds()
     {
         Game.Menu();
