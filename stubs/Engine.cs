@@ -14,7 +14,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> Objects = new List<GameObject>();
         internal static bool building;
         internal static bool inFrame;
-        internal static int nextId;
         internal static readonly List<string> Exceptions = new List<string>();
 
         class Timer { public MonoBehaviour target; public string method; public float time; }
@@ -22,11 +21,7 @@ namespace UnityEngine
         static readonly List<(Object obj, float time)> destroys = new List<(Object, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
-        internal static int Register(GameObject go)
-        {
-            Objects.Add(go);
-            return nextId++;
-        }
+        internal static void Register(GameObject go) => Objects.Add(go);
 
         // ---------------- messages ----------------
 

@@ -47,7 +47,6 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal readonly int id;
         bool active = true;
 
         public string tag { get; set; } = "Untagged";
@@ -59,7 +58,7 @@ namespace UnityEngine
             this.name = name;
             transform = new Transform();
             Attach(transform);
-            id = Engine.Register(this);
+            Engine.Register(this);
         }
 
         public bool activeSelf => active;
@@ -104,7 +103,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         internal T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
 
         public static GameObject FindGameObjectWithTag(string tag) =>
