@@ -24,6 +24,11 @@ public class MenuCameraTransition : MonoBehaviour
     {
         isStarting = true;
 
+        // Stop the intro zoom from moving the same camera, or neither move ever arrives; its menu
+        // pop still finishes, as a disabled script's coroutines go on.
+        AutoCameraZoom introZoom = GetComponent<AutoCameraZoom>();
+        if (introZoom != null) introZoom.enabled = false;
+
         // Keep moving forward until we reach the target Z position
         Vector3 targetPosition = new Vector3(transform.position.x, transform.position.y, targetZ);
 

@@ -185,7 +185,11 @@ namespace UnityEngine
 
         static string Name(int id) => names.TryGetValue(id, out var n) ? n : id.ToString();
 
-        public void SetTrigger(string name) => triggers[name] = Triggers(name) + 1;
+        public void SetTrigger(string name)
+        {
+            triggers[name] = Triggers(name) + 1;
+            LastTrigger = name;
+        }
         public void SetTrigger(int id) => SetTrigger(Name(id));
         public void SetBool(string name, bool value) => parameters[name] = value;
         public void SetBool(int id, bool value) => SetBool(Name(id), value);
@@ -198,6 +202,8 @@ namespace UnityEngine
         public object Parameter(string name) => parameters.TryGetValue(name, out var v) ? v : null;
         /// <summary>Host surface: how many times a trigger was set.</summary>
         public int Triggers(string name) => triggers.TryGetValue(name, out var n) ? n : 0;
+        /// <summary>Host surface: the trigger set last, or null when none was.</summary>
+        public string LastTrigger { get; private set; }
     }
 
     /// <summary>A blank placeholder clip: a name and a length, no samples.</summary>

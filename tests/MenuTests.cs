@@ -69,11 +69,12 @@ public class MenuTests
         Assert.True(music.isPlaying);
     }
 
-    /// <summary>Until the intro zoom has settled.</summary>
+    /// <summary>Until the menu's buttons are on screen, while the intro zoom still moves the camera.</summary>
     static void WaitForMenu()
     {
         Game.Menu();
-        Game.Run("1200");
+        Game.Run(""); // Start hides the menu
+        Assert.True(Game.Until(() => Game.Obj("Menu").activeSelf));
     }
 
     [Fact]
@@ -93,6 +94,7 @@ public class MenuTests
     public void ZoomAndLoadLerpsTheCameraThenLoadsTheMaze()
     {
         WaitForMenu();
+        float start = CameraZ;
         Game.Run("click Zoom");
         Game.Run("30");
         float once = CameraZ;
@@ -103,7 +105,8 @@ public class MenuTests
         Game.Run("click Zoom");
         Game.Run("29");
         Assert.Equal(once, CameraZ, 4);
-        Assert.True(once < -3.28f && once > -5f);
+        // The Lerp alone moves the camera: 31 steps of moveSpeed 2 at 60 frames a second toward -5.
+        Assert.Equal(-5f + (start + 5f) * System.MathF.Pow(1f - 2f / 60f, 31), once, 3);
 
         Assert.True(Game.Until(() => SceneManager.GetActiveScene().name == "Maze"));
     }
