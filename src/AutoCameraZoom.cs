@@ -42,6 +42,8 @@ public class AutoCameraZoom : MonoBehaviour
     /// for.
     /// </summary>
     private bool canStartZoom = false;
+    /// <summary>The RawImage path's render texture, released on destroy.</summary>
+    private RenderTexture videoTexture;
 
     void Start()
     {
@@ -70,7 +72,7 @@ public class AutoCameraZoom : MonoBehaviour
             if (videoDisplay != null)
             {
                 // Create a 1920x1080 RenderTexture for the video
-                RenderTexture rt = new RenderTexture(1920, 1080, 0);
+                RenderTexture rt = videoTexture = new RenderTexture(1920, 1080, 0);
                 
                 // The RawImage path draws into a new render texture shown by the UI, independent
                 // of the camera.
@@ -135,6 +137,11 @@ public class AutoCameraZoom : MonoBehaviour
             introVideo.loopPointReached -= OnVideoFinished;
             introVideo.errorReceived -= OnVideoError;
         }
+
+        if (videoTexture != null)
+        {
+            videoTexture.Release();
+        }
     }
 
     IEnumerator PlayVideoWhenReady()
@@ -154,6 +161,12 @@ public class AutoCameraZoom : MonoBehaviour
         Debug.LogError("Video Error: " + message);
         // An error counts like the video ending, so the zoom never waits forever on a broken clip.
         canStartZoom = true; // Start zoom even if video fails
+
+        // The frameless video display would cover the zoom and the menu
+        if (videoDisplay != null)
+        {
+            videoDisplay.gameObject.SetActive(false);
+        }
     }
 
     void OnVideoFinished(VideoPlayer vp)

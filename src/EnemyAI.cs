@@ -660,12 +660,15 @@ public class EnemyAI : MonoBehaviour
 
         // Calculate flank position
         flankTimer += Time.deltaTime;
-        // The side switches every 2 seconds. flankTimer is never reset on entering this state, so
-        // the first switch can come early.
-        if (flankTimer >= 2f) // Switch flank direction every 2 seconds
+        // The flank target stays about 5.4 m from the player, so after 2 seconds on one side the
+        // enemy closes in by chasing, and its next flank takes the other side. flankTimer is never
+        // reset on entering this state, so the first flank can end early.
+        if (flankTimer >= 2f) // Switch flank direction and close in every 2 seconds
         {
             isFlankingLeft = !isFlankingLeft;
             flankTimer = 0f;
+            ChangeState(EnemyState.Chase);
+            return;
         }
 
         // Calculate position to the side of player
@@ -834,6 +837,9 @@ public class EnemyAI : MonoBehaviour
             hasSeenPlayerBefore = true;
             SetAlertLevel(EnemyAlertLevel.Suspicious);
             investigateTimer = 0f;
+            // Investigate sets no path of its own, so the ally is sent to the threat here.
+            agent.isStopped = false;
+            agent.SetDestination(threatPosition);
             ChangeState(EnemyState.Investigate);
         }
     }
@@ -897,8 +903,9 @@ public class EnemyAI : MonoBehaviour
     }
 
     /// <summary>
-    /// Alert, Investigate, Flank and Retreat have no entry setup. They keep the previous state's
-    /// isStopped and stoppingDistance, and each sets its own speed every frame.
+    /// Investigate and Flank have no entry setup. They keep the previous state's isStopped and
+    /// stoppingDistance, and each sets its own speed every frame. Alert and Retreat only start the
+    /// agent again, since Attack, which they can follow, leaves it stopped.
     /// </summary>
     private void OnStateEnter(EnemyState state)
     {
@@ -924,6 +931,11 @@ public class EnemyAI : MonoBehaviour
             case EnemyState.Attack:
                 agent.isStopped = true;
                 agent.stoppingDistance = 0f;
+                break;
+
+            case EnemyState.Alert:
+            case EnemyState.Retreat:
+                agent.isStopped = false;
                 break;
 
             case EnemyState.Dead:
@@ -1096,11 +1108,15 @@ public class EnemyAI : MonoBehaviour
                 break;
 
             case EnemyState.Chase:
+            case EnemyState.Flank:
+            case EnemyState.Retreat:
+            case EnemyState.Alert:
+            case EnemyState.Investigate:
                 if (agent.velocity.magnitude > 0.1f)
                 {
                     // Close-range chasing sets speed to patrolSpeed, which plays the walk blend,
-                    // while chaseSpeed above patrolSpeed plus 0.5 plays the run. States without a
-                    // case here blend toward zero.
+                    // while chaseSpeed above patrolSpeed plus 0.5 plays the run. The other moving
+                    // states blend the same way by their agent speed.
                     if (agent.speed <= patrolSpeed + 0.5f)
                     {
                         targetSpeed = 0.5f; // Walk
@@ -1181,6 +1197,13 @@ public class EnemyAI : MonoBehaviour
 
         isDead = true;
         Debug.Log($"{gameObject.name} is dying!");
+
+        // A blow still winding up lands no more, and Update no longer stops the walking sound.
+        CancelInvoke("DealDamage");
+        if (wasWalking)
+        {
+            AudioManager.Instance?.StopEnemyWalkingSound();
+        }
         
         // Track enemy kill for victory screen
         VictoryScreen.OnEnemyKilled(isBoss);

@@ -28,7 +28,8 @@ public class FallingBrickDamage : MonoBehaviour
     {
         if (hasHitPlayer) return;
 
-        if (collision.gameObject.CompareTag("Player"))
+        // Only a brick still falling hurts: one lying on the floor is harmless to walk into.
+        if (collision.gameObject.CompareTag("Player") && (rb == null || rb.linearVelocity.y < -1f))
         {
             hasHitPlayer = true;
 

@@ -11,11 +11,14 @@ public class MaskFragment : MonoBehaviour
     private MaskManager maskManager;
 
     /// <summary>
-    /// The visual defaults to the first child, or the object itself when it has none.
+    /// The visual defaults to the first child, or the object itself when it has none. The
+    /// subscription lasts from Awake to OnDestroy, so a fragment that hides itself still hears the
+    /// next mask change.
     /// </summary>
     void Awake()
     {
         maskManager = FindFirstObjectByType<MaskManager>();
+        MaskManager.OnMaskChanged += OnMaskChanged;
 
         // Auto-detect visual (Truth only for now)
         if (visual == null)
@@ -27,24 +30,20 @@ public class MaskFragment : MonoBehaviour
         }
     }
 
-    void OnEnable()
-    {
-        MaskManager.OnMaskChanged += OnMaskChanged;
-    }
-
-    void OnDisable()
+    void OnDestroy()
     {
         MaskManager.OnMaskChanged -= OnMaskChanged;
     }
 
     /// <summary>
-    /// The fragment starts hidden and is counted toward its mask's required total; MaskManager must
+    /// The fragment starts shown only under the Truth mask, whether MaskManager's first broadcast
+    /// came before or after this, and is counted toward its mask's required total; MaskManager must
     /// exist, or this throws.
     /// </summary>
     void Start()
     {
         if (visual != null)
-            visual.SetActive(false);
+            visual.SetActive(maskManager.CurrentMask == MaskType.Truth);
 
         maskManager.RegisterFragment(belongsToMask);
     }
@@ -72,7 +71,7 @@ public class MaskFragment : MonoBehaviour
         if (!other.CompareTag("Player")) return;
 
         maskManager.CollectFragment(belongsToMask);
-        // Destroying the object also unsubscribes through OnDisable.
+        // Destroying the object also unsubscribes through OnDestroy.
         Destroy(gameObject);
     }
 }

@@ -88,6 +88,8 @@ public class ThirdPersonController : MonoBehaviour
     Vector3 attackLungeDirection = Vector3.zero;
     Transform currentTarget = null; // Auto-locked enemy
     int currentAttackDamage = 0; // Store combo damage
+    // Each attack's damage, in order, for its own delayed hit detection
+    System.Collections.Generic.Queue<int> pendingHitDamage = new System.Collections.Generic.Queue<int>();
 
     // Animation parameter IDs for performance
     int animIDSpeed;
@@ -264,6 +266,7 @@ public class ThirdPersonController : MonoBehaviour
 
         // Store final damage for hit detection
         this.currentAttackDamage = finalDamage;
+        pendingHitDamage.Enqueue(finalDamage);
 
         if (comboCounter > 1)
         {
@@ -335,6 +338,9 @@ public class ThirdPersonController : MonoBehaviour
 
     void DetectHit()
     {
+        // A chained attack may have stored its damage already; this hit deals its own attack's.
+        currentAttackDamage = pendingHitDamage.Dequeue();
+
         // Keep this origin in step with OnDrawGizmosSelected so the gizmo shows the real hit
         // sphere.
         Vector3 attackOrigin = transform.position + Vector3.up * 1.0f + transform.forward * 0.5f;
@@ -373,7 +379,8 @@ public class ThirdPersonController : MonoBehaviour
             Debug.LogWarning("No enemies hit! Make sure: 1) Enemies have 'Enemy' tag OR correct layer, 2) Enemy is within attack range, 3) You have War Mask equipped");
         }
 
-        // An enemy with several colliders in range can take damage once per collider.
+        // An enemy with several colliders in range takes the damage once.
+        var damagedEnemies = new System.Collections.Generic.HashSet<EnemyHealth>();
         foreach (Collider enemy in hitEnemies)
         {
             Debug.Log($"Hit collider: {enemy.name} on GameObject: {enemy.gameObject.name}");
@@ -387,6 +394,11 @@ public class ThirdPersonController : MonoBehaviour
             if (health == null)
             {
                 health = enemy.GetComponentInChildren<EnemyHealth>();
+            }
+
+            if (health != null && !damagedEnemies.Add(health))
+            {
+                continue;
             }
 
             if (health != null)
@@ -439,16 +451,17 @@ public class ThirdPersonController : MonoBehaviour
             }
 
             // Forward lunge during attack for stronger feel
-            if (attackLungeProgress < 0.7f) // Lunge for first 70% of attack (longer lunge)
+            if (attackLungeProgress < 0.7f) // Lunge for first 70% of attackLungeDistance
             {
                 float lungeDistance = Time.deltaTime * attackLungeSpeed;
-                attackLungeProgress += lungeDistance / attackDuration;
+                attackLungeProgress += lungeDistance / attackLungeDistance;
 
                 Vector3 lungeMovement = attackLungeDirection * lungeDistance;
-                // No vertical velocity is applied during attacks, so gravity does not move the
-                // player while attacking.
                 controller.Move(lungeMovement);
             }
+
+            // Gravity and a jump still move the player while attacking.
+            controller.Move(Vector3.up * verticalVelocity * Time.deltaTime);
 
             // Reset input while attacking
             currentInput = Vector2.zero;

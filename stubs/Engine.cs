@@ -173,6 +173,9 @@ namespace UnityEngine
         internal static void ScheduleInvoke(MonoBehaviour mb, string method, float delay) =>
             invokes.Add(new Timer { target = mb, method = method, time = Time.time + delay });
 
+        internal static void CancelInvoke(MonoBehaviour mb, string method) =>
+            invokes.RemoveAll(i => i.target == mb && i.method == method);
+
         internal static void ScheduleDestroy(Object obj, float t) =>
             destroys.Add((obj, t <= 0f ? float.NegativeInfinity : Time.time + t));
 

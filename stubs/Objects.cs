@@ -284,6 +284,9 @@ namespace UnityEngine
 
         /// <summary>Calls the named method, private ones too, after time seconds of scaled time.</summary>
         public void Invoke(string methodName, float time) => Engine.ScheduleInvoke(this, methodName, time);
+
+        /// <summary>Drops this script's pending calls of the named method.</summary>
+        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

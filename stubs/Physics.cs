@@ -197,27 +197,31 @@ namespace UnityEngine
             Engine.Objects.Where(g => !g.destroyed && g.activeInHierarchy && ((1 << g.layer) & layerMask) != 0)
                 .SelectMany(g => g.GetComponents<Collider>()).Where(c => c.Live).ToList();
 
-        internal static bool Blocked(Collider self)
+        internal static bool Blocked(Collider self, ICollection<Collider> passed = null)
         {
             foreach (var other in Colliders(AllLayers))
-                if (!other.isTrigger && other.gameObject != self.gameObject && Distance(self, other) < -Skin) return true;
+                if (!other.isTrigger && other.gameObject != self.gameObject && (passed == null || !passed.Contains(other))
+                    && Distance(self, other) < -Skin) return true;
             return false;
         }
 
-        /// <summary>Moves a collider's transform by delta, as far as it goes without entering a solid.</summary>
+        /// <summary>
+        /// Moves a collider's transform by delta, as far as it goes without entering a solid. Solids it
+        /// already overlaps (an agent walked into it) don't stop it; the others still do.
+        /// </summary>
         internal static bool Sweep(Collider self, Vector3 delta)
         {
             Transform t = self.transform;
             Vector3 start = t.position;
-            bool stuck = Blocked(self);
+            var inside = Colliders(AllLayers).Where(o => !o.isTrigger && o.gameObject != self.gameObject && Distance(self, o) < -Skin).ToList();
             t.position = start + delta;
-            if (stuck || !Blocked(self)) return false;
+            if (!Blocked(self, inside)) return false;
             float lo = 0f, hi = 1f;
             for (int i = 0; i < 12; i++)
             {
                 float mid = (lo + hi) * 0.5f;
                 t.position = start + delta * mid;
-                if (Blocked(self)) hi = mid; else lo = mid;
+                if (Blocked(self, inside)) hi = mid; else lo = mid;
             }
             t.position = start + delta * lo;
             return true;

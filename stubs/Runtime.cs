@@ -159,6 +159,9 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { }
+
+        /// <summary>Frees the texture's memory; there is none here.</summary>
+        public void Release() { }
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }

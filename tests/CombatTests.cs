@@ -19,11 +19,14 @@ public class CombatTests
     public void MeleeCombatPunchesAndKicksTheNearestEnemy()
     {
         WalkToTheEnemy();
+        float z = Game.Pos("Player").z;
         Game.Run("Mouse0");
         Assert.Equal(1, Anim.Triggers("Attack"));
         Assert.Equal(0, (int)Anim.Parameter("AttackIndex"));
         Game.Run("10");
         Assert.Equal(1f, Enemy.GetHealthPercentage());
+        // The punch lunges forward 70 % of attackLungeDistance, 1.2 m.
+        Assert.InRange(Game.Pos("Player").z - z, 0.8f, 1f);
         Game.Run("5");
         // A punch deals 2 of the enemy's 5 hit points, 0.2 s after the click.
         Assert.Equal(0.6f, Enemy.GetHealthPercentage(), 3);

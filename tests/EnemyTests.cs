@@ -27,6 +27,25 @@ public class EnemyTests
         // The blow lands at mid-swing.
         Game.Run("31");
         Assert.Equal(90, Game.Health.GetCurrentHealth());
+
+        // Killed while winding up the next blow, it lands no more.
+        Assert.True(Game.Until(() => animator.Triggers("Attack") > 1, 600));
+        Game.Get<EnemyHealth>("Enemy").TakeDamage(5);
+        Game.Run("31");
+        Assert.Equal(90, Game.Health.GetCurrentHealth());
+    }
+
+    [Fact]
+    public void AFlankingEnemyRunsThenClosesInAndAttacks()
+    {
+        Game.Maze();
+        Game.Run("T");
+        Game.Run("");
+        Game.Get<EnemyAI>("Enemy").Set("currentState", EnemyState.Flank);
+        Game.Run("30");
+        Assert.Equal(EnemyState.Flank, State("Enemy"));
+        Assert.True((float)Game.Get<Animator>("Enemy").Parameter("Speed") > 0.5f);
+        Assert.True(Game.Until(() => State("Enemy") == EnemyState.Attack, 600));
     }
 
     [Fact]
@@ -70,6 +89,14 @@ public class EnemyTests
         Assert.Equal(EnemyState.Alert, State("Enemy"));
         Assert.True(Game.Until(() => State("Enemy") == EnemyState.Investigate, 600));
         Assert.True(Game.Until(() => State("Enemy") == EnemyState.Patrol, 200));
+
+        // Lost in the middle of an attack, the player is still searched for.
+        Game.Maze();
+        Game.Run("T");
+        Game.Run("");
+        Assert.True(Game.Until(() => State("Enemy") == EnemyState.Attack, 600));
+        Game.Run("B");
+        Assert.True(Game.Until(() => State("Enemy") == EnemyState.Investigate, 600));
     }
 
     [Fact]
@@ -84,8 +111,23 @@ public class EnemyTests
         Assert.Contains("Boss: Heard ally's call for help!", log);
         Assert.Equal(EnemyState.Investigate, State("Boss"));
         float before = Vector3.Distance(Game.Pos("Enemy"), Game.Pos("Player"));
+        float bossBefore = Vector3.Distance(Game.Pos("Boss"), Game.Pos("Player"));
         Game.Run("30");
         Assert.True(Vector3.Distance(Game.Pos("Enemy"), Game.Pos("Player")) > before);
+        Assert.True((float)Game.Get<Animator>("Enemy").Parameter("Speed") > 0.5f);
+        // The called ally heads for the threat.
+        Assert.True(Vector3.Distance(Game.Pos("Boss"), Game.Pos("Player")) < bossBefore - 0.5f);
+
+        // Wounded in the middle of an attack, it flees too.
+        Game.Maze();
+        Game.Run("T");
+        Game.Run("");
+        Assert.True(Game.Until(() => State("Enemy") == EnemyState.Attack, 600));
+        Game.Get<EnemyHealth>("Enemy").TakeDamage(4);
+        before = Vector3.Distance(Game.Pos("Enemy"), Game.Pos("Player"));
+        Game.Run("30");
+        Assert.Equal(EnemyState.Retreat, State("Enemy"));
+        Assert.True(Vector3.Distance(Game.Pos("Enemy"), Game.Pos("Player")) > before + 1f);
     }
 
     [Fact]

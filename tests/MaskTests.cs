@@ -24,6 +24,7 @@ public class MaskTests
     {
         Game.Maze();
         var hazard = Game.Get<BoxCollider>("Hazard");
+        Assert.True(Active("Visual"));
         Game.Run("click NextMask");
         Assert.Equal(MaskType.Truth, MaskManager.Instance.CurrentMask);
         Assert.False(Active("GhostBridgeVisual"));
@@ -66,6 +67,17 @@ public class MaskTests
 
         // The War mask from the first collected mask makes all three.
         Assert.Contains("ALL MASKS UNLOCKED — YOU WIN", Game.Log("T"));
+
+        // A fragment with no child hides itself under the War mask, and is back under Truth.
+        Game.Maze();
+        Game.Run("T");
+        Game.Run("click NextMask");
+        var lone = new GameObject("LoneFragment");
+        lone.AddComponent<SphereCollider>().isTrigger = true;
+        lone.AddComponent<MaskFragment>().Set("belongsToMask", MaskType.Ghost);
+        Game.Run("");
+        Assert.False(lone.activeSelf);
+        Assert.Contains("Collected 1 / 3 fragments for Ghost", Game.Log("click NextMask"));
     }
 
     [Fact]

@@ -43,6 +43,7 @@ public class MenuTests
         Game.Get<VideoPlayer>("IntroVideo").clip = null;
         Game.Run("10");
         Assert.True(CameraZ > -10f);
+        Assert.False(Game.Obj("VideoDisplay").activeSelf);
     }
 
     [Fact]

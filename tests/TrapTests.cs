@@ -79,6 +79,15 @@ public class TrapTests
         Assert.True(Game.Pos("Brick3").y < 0.5f);
         Assert.True(Game.Pos("Brick2").y < start.y - 1f);
         Assert.Contains("FallingBricks", effects.PlayedOneShots);
+
+        // Bricks that fell beside the player lie harmless on the floor.
+        Game.Maze();
+        Assert.Contains("Trap triggered", WalkTo(-8f, -3.5f));
+        Game.Run("180");
+        Assert.True(Game.Pos("Brick2").y < 0.5f);
+        Assert.DoesNotContain("Brick hit player", Game.Log("60 S"));
+        Assert.True(Game.Pos("Player").z < -5f);
+        Assert.Equal(100, Game.Health.GetCurrentHealth());
     }
 
     [Fact]
