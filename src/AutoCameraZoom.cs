@@ -72,13 +72,13 @@ public class AutoCameraZoom : MonoBehaviour
             if (videoDisplay != null)
             {
                 // Create a 1920x1080 RenderTexture for the video
-                RenderTexture rt = videoTexture = new RenderTexture(1920, 1080, 0);
+                videoTexture = new RenderTexture(1920, 1080, 0);
                 
                 // The RawImage path draws into a new render texture shown by the UI, independent
                 // of the camera.
                 introVideo.renderMode = VideoRenderMode.RenderTexture;
-                introVideo.targetTexture = rt;
-                videoDisplay.texture = rt;
+                introVideo.targetTexture = videoTexture;
+                videoDisplay.texture = videoTexture;
                 videoDisplay.gameObject.SetActive(true);
                 
                 Debug.Log("Using RawImage UI display for video");
