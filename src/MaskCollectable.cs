@@ -3,7 +3,6 @@ using UnityEngine;
 /// <summary>
 /// Simple mask that reveals when unlocked
 /// Set up collider trigger on the mask or its children
-/// NOW WITH SEQUENTIAL UNLOCK SUPPORT!
 /// </summary>
 public class MaskCollectable : MonoBehaviour
 {
@@ -131,9 +130,7 @@ public class MaskCollectable : MonoBehaviour
         }
         
         // Player detection by tag
-        bool isPlayer = other.CompareTag("Player");
-        
-        if (!isPlayer)
+        if (!other.CompareTag("Player"))
         {
             return;
         }

@@ -5,7 +5,6 @@ using TMPro;
 /// <summary>
 /// Manages mask collection based on actual masks in the map
 /// Click to auto-find masks in scene
-/// NOW WITH SEQUENTIAL UNLOCK SYSTEM!
 /// </summary>
 public class MaskCollectionManager : MonoBehaviour
 {
@@ -332,18 +331,18 @@ public class MaskCollectionManager : MonoBehaviour
     {
         Debug.Log("=== ALL 3 MASKS COLLECTED! Hiding all arrows ===");
         
-        // Hide all arrow traps
-        ArrowTrapController[] arrows = FindObjectsOfType<ArrowTrapController>();
-        foreach (ArrowTrapController arrow in arrows)
+        // Hide all arrow traps (controller version)
+        ArrowTrapController[] trapControllers = FindObjectsOfType<ArrowTrapController>();
+        foreach (ArrowTrapController trapController in trapControllers)
         {
-            arrow.OnAllMasksCollected();
+            trapController.OnAllMasksCollected();
         }
         
-        // Hide all arrow traps (controller version)
-        ArrowTrap[] trapArrows = FindObjectsOfType<ArrowTrap>();
-        foreach (ArrowTrap trapArrow in trapArrows)
+        // Hide all arrow traps
+        ArrowTrap[] traps = FindObjectsOfType<ArrowTrap>();
+        foreach (ArrowTrap trap in traps)
         {
-            trapArrow.OnAllMasksCollected();
+            trap.OnAllMasksCollected();
         }
     }
 
