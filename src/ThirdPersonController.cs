@@ -265,7 +265,7 @@ public class ThirdPersonController : MonoBehaviour
         Invoke(nameof(DetectHit), 0.2f); // Punch/kick extends much earlier
 
         // Store final damage for hit detection
-        this.currentAttackDamage = finalDamage;
+        currentAttackDamage = finalDamage;
         pendingHitDamage.Enqueue(finalDamage);
 
         if (comboCounter > 1)
